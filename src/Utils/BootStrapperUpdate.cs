@@ -1,0 +1,13 @@
+namespace Ralnelix.Rc3dSuite.Installer.UI.Utils
+{
+    /// <summary>
+    /// State of the check for a newer bundle; Unknown before any check.
+    /// </summary>
+    public enum BootStrapperUpdate
+    {
+        Unknown,
+        Checking,
+        Available,
+        Failed
+    }
+}
