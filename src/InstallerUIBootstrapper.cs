@@ -12,6 +12,8 @@ using Microsoft.Tools.WindowsInstallerXml.Bootstrapper;
 using Ralnelix.Rc3dSuite.Installer.UI.View;
 using Ralnelix.Rc3dSuite.Installer.UI.ViewModel;
 
+[assembly: BootstrapperApplication(typeof(Ralnelix.Rc3dSuite.Installer.UI.InstallerUiBootstrapper))]
+
 namespace Ralnelix.Rc3dSuite.Installer.UI
 {
     /// <summary>

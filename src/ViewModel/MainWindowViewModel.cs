@@ -1275,6 +1275,8 @@ namespace Ralnelix.Rc3dSuite.Installer.UI.ViewModel
 
             AvailableDiskSpaceInSystemDrive = (long)Math.Floor(systemDriveInfo.AvailableFreeSpace / Math.Pow(1024, 2));
             AvailableDiskSpaceInSelectedDrive = (long)Math.Floor(selectedDriveInfo.AvailableFreeSpace / Math.Pow(1024, 2));
+            RequiredDiskSpaceInSystemDrive = 0;
+            RequiredDiskSpaceInSelectedDrive = (long)Math.Ceiling(ProductListViewModel.Products.Where(p => p.Install || p.DependencyInstall).Sum(p => p.InstalledSize) / Math.Pow(1024, 2));
 
             if (systemDriveInfo.Name == selectedDriveInfo.Name)
             {
