@@ -1,5 +1,5 @@
 // Stand-in for the Downloader package's DownloadService: downloads one file over HTTP, in blocks,
-// reporting its progress and trying again after a failure.
+// reporting its progress and trying again after a time-out or a failed connection; an error answer fails at once.
 using System;
 using System.IO;
 using System.Net;
@@ -40,7 +40,8 @@ namespace Downloader
                         DownloadOnce(url, path);
                         return;
                     }
-                    catch (Exception e) when ((e is WebException || e is IOException) && attempt < _configuration.MaxTryAgainOnFailover)
+                    catch (Exception e) when ((e is WebException || e is IOException) && attempt < _configuration.MaxTryAgainOnFailover
+                        && (e as WebException)?.Status != WebExceptionStatus.ProtocolError)
                     {
                     }
                 }
