@@ -64,7 +64,10 @@ namespace Ralnelix.Rc3dSuite.Installer.UI
                 // && binds tighter than ||. Exit if another setup is running, or if an uninstall
                 // or non-full display finds applications running.
                 if (CheckInstallerRunningAlready() || (Command.Action == LaunchAction.Uninstall || Command.Display != Display.Full) && viewModel.CheckApplicationsRunning())
+                {
                     Exit();
+                    return;
+                }
 
                 Engine.Detect();
 

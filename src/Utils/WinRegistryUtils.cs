@@ -38,6 +38,7 @@ namespace Ralnelix.Rc3dSuite.Installer.UI.Utils
             }
 
             list.AddRange(GetKeys(readSubKey, regex, out keys));
+            readSubKey.Dispose();
 
             return list;
         }
@@ -74,16 +75,14 @@ namespace Ralnelix.Rc3dSuite.Installer.UI.Utils
         /// </summary>
         private static List<string> GetKeys(string match, out List<RegistryKey> keys)
         {
-            var regKey = RegistryKey
-                .OpenBaseKey(RegistryHive.LocalMachine,
-                    Environment.Is64BitOperatingSystem ? RegistryView.Registry64 : RegistryView.Registry32)
-                .OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\Installer\UserData");
+            var regKey = GetKey(RegistryHive.LocalMachine, @"Software\Microsoft\Windows\CurrentVersion\Installer\UserData");
 
             keys = new List<RegistryKey>();
             var strList = new List<string>();
             if (regKey == null)
                 return strList;
             GetKeys(regKey, match, ref keys, ref strList);
+            if (!keys.Contains(regKey)) regKey.Dispose();
             return strList;
         }
 
@@ -107,6 +106,8 @@ namespace Ralnelix.Rc3dSuite.Installer.UI.Utils
                 regKey.OpenSubKey))
             {
                 if (regKV != null) GetKeys(regKV, match1, ref keys, ref keyStrList);
+                // A subkey that is not returned in keys is closed here.
+                if (regKV != null && !keys.Contains(regKV)) regKV.Dispose();
             }
         }
 
@@ -141,6 +142,7 @@ namespace Ralnelix.Rc3dSuite.Installer.UI.Utils
                 regKey.OpenSubKey))
             {
                 if (regKV != null) GetRegValueNames(regKV, match, ref keys, ref list);
+                if (regKV != null && !keys.Contains(regKV)) regKV.Dispose();
             }
         }
 

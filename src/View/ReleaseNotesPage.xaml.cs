@@ -40,10 +40,10 @@ namespace Ralnelix.Rc3dSuite.Installer.UI.View
                 var uri = new Uri(viewModel.BootstrapperUpdateLocation, UriKind.Absolute);
                 if (string.IsNullOrEmpty(uri.LocalPath)) return;
 
-                // Keeps the scheme, the host and the directory of the update file. A path
-                // /a/b/setup.exe gives the directory \a\b, which becomes /a/b.
+                // Keeps the scheme, the host with its port and the directory of the update file. A
+                // path /a/b/setup.exe gives the directory \a\b, which becomes /a/b.
                 var dir = Path.GetDirectoryName(uri.LocalPath);
-                _urlBasePath = $"{@uri.Scheme}://{uri.Host}{dir?.Replace("\\","/")}";
+                _urlBasePath = $"{@uri.Scheme}://{uri.Authority}{dir?.Replace("\\","/")}";
             }
             else if (!string.IsNullOrEmpty(viewModel.DownloadUrlBundle)) 
             {

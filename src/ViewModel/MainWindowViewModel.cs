@@ -129,7 +129,7 @@ namespace Ralnelix.Rc3dSuite.Installer.UI.ViewModel
                 return false;
             }
 
-            dynamic jsonObject = JsonConvert.DeserializeObject(File.ReadAllText("SilentInstallSettings.json"));
+            dynamic jsonObject = JsonConvert.DeserializeObject(File.ReadAllText(Path.Combine(_engine.StringVariables["WixBundleOriginalSourceFolder"], "SilentInstallSettings.json")));
             if (jsonObject != null)
             {
                 RegionSelected = jsonObject.Basic.Region;

@@ -13,6 +13,7 @@ namespace Ralnelix.Rc3dSuite.Installer.UI.Tests
             Assert.True(VersionUtils.CompareTo("1.0.0", string.Empty) > 0);
             Assert.True(VersionUtils.CompareTo("1.2", "1.2.0") < 0);
             Assert.Equal(0, VersionUtils.CompareTo("2.1.0", "2.1.0"));
+            Assert.True(VersionUtils.CompareTo(string.Empty, "1.0.0") < 0);
         }
 
         [Fact]
@@ -21,6 +22,7 @@ namespace Ralnelix.Rc3dSuite.Installer.UI.Tests
             Assert.Equal("2.1", VersionUtils.ToFormattedString(new Version(2, 1, 0, 0), 4));
             Assert.Equal("2.0.1", VersionUtils.ToFormattedString(new Version(2, 0, 1, 5)));
             Assert.Equal(string.Empty, VersionUtils.ToFormattedString(null));
+            Assert.Equal("22.1", VersionUtils.ToFormattedString(new Version("22.1")));
         }
 
         [Theory]
