@@ -10,7 +10,7 @@ namespace Ralnelix.Rc3dSuite.Installer.UI.Utils
     {
         internal static RegistryKey GetKey(RegistryHive hiveKey, string regKeyPath)
         {
-            RegistryKey science;
+            RegistryKey subKey;
             // The view follows the OS, so a 32-bit process still reads the 64-bit hive on 64-bit
             // Windows.
             using (var lmKey = RegistryKey.OpenBaseKey(hiveKey,
@@ -18,10 +18,10 @@ namespace Ralnelix.Rc3dSuite.Installer.UI.Utils
             {
                 // Only the base key is disposed. The returned subkey stays open and belongs to the
                 // caller. It is null when the path is missing.
-                science = lmKey.OpenSubKey(regKeyPath);
+                subKey = lmKey.OpenSubKey(regKeyPath);
             }
 
-            return science;
+            return subKey;
         }
 
         internal static List<string> GetKeys(RegistryHive hiveKey, string regKeyPath, Regex regex,
@@ -91,8 +91,8 @@ namespace Ralnelix.Rc3dSuite.Installer.UI.Utils
         {
             // The match is lowered here and passed down already lowered, so each comparison is
             // case-insensitive.
-            var match1 = match.ToLowerInvariant();
-            var keyValues = GetKeyValues(regKey, match1);
+            var lowerMatch = match.ToLowerInvariant();
+            var keyValues = GetKeyValues(regKey, lowerMatch);
             if (keyValues.Count > 0)
             {
                 keys.Add(regKey);
@@ -102,12 +102,12 @@ namespace Ralnelix.Rc3dSuite.Installer.UI.Utils
                 keyStrList.AddRange(keyValues);
             }
 
-            foreach (var regKV in regKey.GetSubKeyNames().Select(
+            foreach (var subKey in regKey.GetSubKeyNames().Select(
                 regKey.OpenSubKey))
             {
-                if (regKV != null) GetKeys(regKV, match1, ref keys, ref keyStrList);
+                if (subKey != null) GetKeys(subKey, lowerMatch, ref keys, ref keyStrList);
                 // A subkey that is not returned in keys is closed here.
-                if (regKV != null && !keys.Contains(regKV)) regKV.Dispose();
+                if (subKey != null && !keys.Contains(subKey)) subKey.Dispose();
             }
         }
 
@@ -115,12 +115,12 @@ namespace Ralnelix.Rc3dSuite.Installer.UI.Utils
         {
             var list = new List<string>();
             var valueNames = regKey.GetValueNames();
-            foreach (var str in valueNames)
+            foreach (var valueName in valueNames)
             {
-                var str1 = regKey.GetValue(str) as string;
+                var value = regKey.GetValue(valueName) as string;
                 // Only string values are compared. Numbers, binaries and multi-strings are
                 // skipped.
-                if (str1 != null && str1.ToLowerInvariant().Contains(match)) list.Add("\t" + str + @" = " + str1);
+                if (value != null && value.ToLowerInvariant().Contains(match)) list.Add("\t" + valueName + @" = " + value);
             }
 
             return list;
@@ -138,11 +138,11 @@ namespace Ralnelix.Rc3dSuite.Installer.UI.Utils
                 list.AddRange(valueNames);
             }
 
-            foreach (var regKV in regKey.GetSubKeyNames().Select(
+            foreach (var subKey in regKey.GetSubKeyNames().Select(
                 regKey.OpenSubKey))
             {
-                if (regKV != null) GetRegValueNames(regKV, match, ref keys, ref list);
-                if (regKV != null && !keys.Contains(regKV)) regKV.Dispose();
+                if (subKey != null) GetRegValueNames(subKey, match, ref keys, ref list);
+                if (subKey != null && !keys.Contains(subKey)) subKey.Dispose();
             }
         }
 
