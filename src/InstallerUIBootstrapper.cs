@@ -100,9 +100,9 @@ namespace Ralnelix.Rc3dSuite.Installer.UI
             // A process with either name also counts as a running setup, even when the mutex was
             // free.
             var installerProcessNames = new string[] { "Installer", "CDInster" };
-            var fixerRunning = installerProcessNames.Any(installerProcessName => Process.GetProcessesByName(installerProcessName).Any());
+            var installerProcessRunning = installerProcessNames.Any(installerProcessName => Process.GetProcessesByName(installerProcessName).Any());
 
-            if (isNew && !fixerRunning)
+            if (isNew && !installerProcessRunning)
                 return false;
 
             Engine.Log(LogLevel.Error, Resources.InstallerRunningAlreadyMessage);
