@@ -210,15 +210,15 @@ namespace Ralnelix.Rc3dSuite.Installer.UI.ViewModel
 
         public bool CheckApplicationsRunning()
         {
-            var appns = FindRunningApplications();
+            var runningApplications = FindRunningApplications();
 
-            if (!appns.Any())
+            if (!runningApplications.Any())
             {
                 return false;
             }
 
             var message = Resources.ApplicationsRunningMessage
-                          + appns.Aggregate(string.Empty, (acc, appName) => acc + "\n" + appName);
+                          + runningApplications.Aggregate(string.Empty, (acc, appName) => acc + "\n" + appName);
 
             LogMessage(message);
 
@@ -826,11 +826,6 @@ namespace Ralnelix.Rc3dSuite.Installer.UI.ViewModel
                     MessageBox.Show(_bootstrapper.MainWindow,Resources.RestartRequiredMessage,
                         InstallerOrUpdaterTitle, MessageBoxButton.OK,MessageBoxImage.Asterisk);
                 }
-
-                if (_bootstrapper.Command.Action == LaunchAction.Install)
-                {
-                    var _ = IsInstallationCancelled;
-                }
             });
 
             CurrentPageIndex = WindowStates.Count - 2;
@@ -1015,8 +1010,7 @@ namespace Ralnelix.Rc3dSuite.Installer.UI.ViewModel
 
             if (IsRevitRunning())
             {
-                var message = Resources.CloseRevitToInstall;
-                ShowCloseRevitMessage(message);
+                ShowCloseRevitMessage(Resources.CloseRevitToInstall);
                 return;
             }
 
@@ -1069,8 +1063,8 @@ namespace Ralnelix.Rc3dSuite.Installer.UI.ViewModel
                 File.WriteAllText(Path.Combine(downloadFolder, "SilentInstallSettings.json"), JsonConvert.SerializeObject(model, Formatting.Indented));
 
                 var executingPath = System.Windows.Forms.Application.ExecutablePath;
-                var executablePath = Path.GetFileName(executingPath);
-                File.Copy(executingPath, Path.Combine(downloadFolder, executablePath));
+                var executableFileName = Path.GetFileName(executingPath);
+                File.Copy(executingPath, Path.Combine(downloadFolder, executableFileName));
                 Installing = true;
                 await DownloadPackagesForSilentInstallSetup(downloadFolder);
 
@@ -1294,8 +1288,7 @@ namespace Ralnelix.Rc3dSuite.Installer.UI.ViewModel
             }
             else
             {
-                var message = Resources.CloseRevitToUpdate;
-                ShowCloseRevitMessage(message);
+                ShowCloseRevitMessage(Resources.CloseRevitToUpdate);
             }
         }
 
