@@ -68,10 +68,9 @@ namespace Ralnelix.Rc3dSuite.Installer.UI.View
             {
                 if (p.Dependencies != null)
                 {
-                    // "Not all differ" means at least one entry equals product.Id, so p lists the
-                    // newly selected product as a dependency. The comparison is ordinal and
-                    // case-sensitive.
-                    if (!p.Dependencies.All(d => string.CompareOrdinal(d, product.Id) != 0))
+                    // p lists the newly selected product as a dependency. The comparison is ordinal
+                    // and case-sensitive.
+                    if (p.Dependencies.Contains(product.Id))
                     {
                         p.DependenciesSelected = true;
                     }
@@ -141,7 +140,7 @@ namespace Ralnelix.Rc3dSuite.Installer.UI.View
                 {
                     // Every product that lists this one among its Dependencies is unticked and
                     // loses its dependencies-selected flag.
-                    if (!p.Dependencies.All(d => string.CompareOrdinal(d, product.Id) != 0))
+                    if (p.Dependencies.Contains(product.Id))
                     {
                         p.InstallForBinding = false;
                         p.DependenciesSelected = false;
