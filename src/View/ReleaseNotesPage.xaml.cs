@@ -43,7 +43,7 @@ namespace Ralnelix.Rc3dSuite.Installer.UI.View
                 // Keeps the scheme, the host with its port and the directory of the update file. A
                 // path /a/b/setup.exe gives the directory \a\b, which becomes /a/b.
                 var dir = Path.GetDirectoryName(uri.LocalPath);
-                _urlBasePath = $"{@uri.Scheme}://{uri.Authority}{dir?.Replace("\\","/")}";
+                _urlBasePath = $"{uri.Scheme}://{uri.Authority}{dir?.Replace("\\","/")}";
             }
             else if (!string.IsNullOrEmpty(viewModel.DownloadUrlBundle)) 
             {
